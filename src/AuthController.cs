@@ -21,6 +21,9 @@ public class AuthController : MonoBehaviour
 
     bool isHiddenAuth;
 
+    // these might need to be modified annually or monthly
+    public string baseUrl = "https://project.torbemex.example/torbemex/api/contests/event/oneshotssafy";
+
     private List<string> basicList = new List<string>
     {
         "초급반",
@@ -65,7 +68,6 @@ public class AuthController : MonoBehaviour
             int mode = GameManager.manager.GetMode() == MODE.STAGE ? 1 : 0;
 
             // these might need to be modified annually or monthly
-            string baseUrl = "https://project.torbemex.example/torbemex/api/contests/event/oneshotssafy";
             string authPath = "/check?type=auth";
 
             // this is same with league id (which are this year's contest and league ids)

@@ -337,7 +337,7 @@ public class GameManager : MonoBehaviour
 
     public void SetUser(string username, string userId, string clssName)
     {
-        user = new User(username, userId, clssName);
+        user = new User(userId, username, clssName);
     }
 
 

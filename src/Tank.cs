@@ -755,7 +755,7 @@ public class Tank : MonoBehaviour {
     /// afterCommand and afterArgument are kept and replayed when the turn animation ends. This lets
     /// one reply turn the tank and then act in the same turn.
     /// </summary>
-    public void Pivot(string direction, string afterCommand, string afterArgument) {
+    public void Pivot(string direction, string afterCommand, string afterArgument = "") {
         Debug.Log(string.Format("[{0}][{1}] Got Pivot Command. (with {2}, {3})", this.UNIQUE_NAME, this.playerNo, afterCommand, afterArgument));
         this.leftCommand = afterCommand;
         this.leftArgunemt = afterArgument;

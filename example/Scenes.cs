@@ -1,0 +1,184 @@
+// The host's scene builders: each makes in code the objects that the engine's scene file would hold,
+// with the fields and button handlers wired as the scene's inspector would.
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+using UnityEngine.Events;
+using UnityEngine.UI;
+
+public static partial class Scenes
+{
+    /// <summary>The contest server's address, a setting: the stand-in on this machine.</summary>
+    public static string ContestServerUrl = Environment.GetEnvironmentVariable("CONTEST_SERVER_URL") ?? "http://127.0.0.1:18080/api";
+
+    public static readonly Dictionary<string, Action> All = new Dictionary<string, Action>
+    {
+        ["LauncherScene"] = Launcher,
+        ["StageScene"] = Stage,
+    };
+
+    // ---- helpers ----
+    static GameObject Obj(string name, GameObject parent = null, bool active = true)
+    {
+        var go = new GameObject(name);
+        if (parent != null) go.transform.parent = parent.transform;
+        if (!active) go.SetActive(false);
+        return go;
+    }
+    static GameObject Panel(string name, GameObject parent, bool active = true, float width = 400, float height = 300)
+    {
+        var go = Obj(name, parent, active);
+        go.AddComponent<RectTransform>().sizeDelta = new Vector2(width, height);
+        return go;
+    }
+    static GameObject Label(string name, GameObject parent, string text = "", bool active = true)
+    {
+        var go = Panel(name, parent, active, 200, 40);
+        go.AddComponent<Text>().text = text;
+        return go;
+    }
+    static GameObject Btn(string name, GameObject parent, UnityAction onClick, bool active = true)
+    {
+        var go = Panel(name, parent, active, 160, 40);
+        go.AddComponent<Image>();
+        go.AddComponent<Button>().onClick.AddListener(onClick);
+        return go;
+    }
+    static InputField Field(string name, GameObject parent)
+    {
+        var go = Panel(name, parent, true, 300, 40);
+        Label("Text", go);
+        return go.AddComponent<InputField>();
+    }
+    static GameObject Effect(GameObject go, VISUALEFFECT effect)
+    {
+        go.AddComponent<AnimationController>().visualEffect = effect;
+        return go;
+    }
+    static GameObject Prefab(string name, GameObject holder) => Obj(name, holder);
+    /// <summary>A scene started on its own, not from the launcher, gets the launcher's game manager.</summary>
+    static void EnsureManager()
+    {
+        if ((object)GameManager.manager == null) Obj("Game Manager").AddComponent<GameManager>();
+    }
+
+    // ---- LauncherScene: mode choice, team sign-in, help pages and the demo tank ----
+    static void Launcher()
+    {
+        Obj("Game Manager").AddComponent<GameManager>();
+        Obj("Main Camera");
+        var subCamera = Obj("Sub Camera");
+        var prefabs = Obj("Prefabs", null, false);
+        var launcherGo = Obj("Launcher Controller");
+        var launcher = launcherGo.AddComponent<LauncherController>();
+        var canvas = Panel("Canvas", null, true, 1280, 720);
+
+        var console = Panel("Console Area", canvas);
+        var init = Obj("Init Controller").AddComponent<InitController>();
+        init.consoleArea = console;
+
+        Effect(Panel("Title", canvas), VISUALEFFECT.BLINK).AddComponent<Image>();
+        Effect(Label("Press Start", canvas, "Select a mode"), VISUALEFFECT.BLINK);
+        Effect(Label("Splash", canvas, "Battle TORBEMEX"), VISUALEFFECT.HIDESLOW);
+        Effect(Panel("Logo", canvas), VISUALEFFECT.SHRINK).AddComponent<Image>();
+        var tip = Panel("Tip", canvas, true, 160, 40);
+        tip.AddComponent<Image>();
+        tip.AddComponent<Button>().onClick.AddListener(tip.AddComponent<CustomEventController>().ClickToDisable);
+
+        launcher.versionText = Label("Version Text", canvas);
+        launcher.modeButtons = new[]
+        {
+            Btn("Stage", canvas, () => launcher.ClickModeButton(0)),
+            Btn("Battle", canvas, () => launcher.ClickModeButton(1)),
+            Btn("Help", canvas, () => launcher.ClickModeButton(2)),
+        };
+        Btn("Exit", canvas, launcher.ClickExitButton);
+
+        var login = Effect(Panel("Login Area", canvas), VISUALEFFECT.EXPAND);
+        var idInput = Field("TeamID", login);
+        var keyInput = Field("TeamKey", login);
+        var start = Btn("Start", login, launcher.ClickStartButton);
+
+        var error = Effect(Panel("Error Popup", canvas, false), VISUALEFFECT.APPEARFROMTOP);
+        Label("Error Message", error);
+        Btn("Close", error, () => error.SetActive(false));
+        error.AddComponent<OnlyForErrorPopup>().startButton = start;
+
+        var confirm = Effect(Panel("Confirm Popup", canvas, false), VISUALEFFECT.APPEARFROMBOTTOM);
+        Label("Confirm Message", confirm);
+        Btn("Yes", confirm, launcher.EnterMode);
+        Btn("No", confirm, () => { launcher.DisableConfirmPopup(); launcher.EnableStartButton(); });
+
+        var authGo = Obj("Auth Controller", null, false);
+        var auth = authGo.AddComponent<AuthController>();
+        auth.launcherController = launcherGo;
+        auth.idInput = idInput;
+        auth.keyInput = keyInput;
+        auth.errorPopup = error;
+        auth.confirmPopup = confirm;
+        auth.baseUrl = ContestServerUrl;
+
+        var playGround = Obj("Play Ground", null, false);
+        var demoArea = Effect(Panel("Demo Area", canvas, false), VISUALEFFECT.APPEARFROMLEFT);
+        var demoTankGo = Obj("Demo Tank", playGround);
+        var demoTank = demoTankGo.AddComponent<DemoTank>();
+        demoTank.missilePrefab = Prefab("Missile", prefabs);
+        demoTank.smartMissilePrefab = Prefab("Smart Missile", prefabs);
+        demoTank.blastPrefab = Prefab("Blast", prefabs);
+        demoTank.commandInput = Field("Command", demoArea);
+        demoTank.submitButton = Btn("Submit", demoArea, demoTank.ClickSubmitButton);
+
+        var helpGo = Effect(Panel("Help Area", canvas, false), VISUALEFFECT.APPEARFROMRIGHT);
+        var help = helpGo.AddComponent<HelpController>();
+        help.helpArea = helpGo;
+        var pages = new List<GameObject>();
+        for (int i = 1; i <= 11; i++) pages.Add(Label($"Help Page {i}", helpGo, $"Help page {i}"));
+        help.helpPages = pages.ToArray();
+        int[] tabPages = { 0, 1, 3, 8, 10 };
+        var tabs = new List<GameObject>();
+        for (int i = 0; i < tabPages.Length; i++)
+        {
+            int page = tabPages[i];
+            tabs.Add(Btn($"Tab {i + 1}", helpGo, () => help.MoveToPage(page)));
+        }
+        help.selectButtons = tabs.ToArray();
+        help.previousButton = Btn("Previous", helpGo, help.ClickPreviousButton);
+        help.nextButton = Btn("Next", helpGo, help.ClickNextButton);
+        Btn("Demo", helpGo, help.ClickDemoButton);
+        help.subCamera = subCamera;
+        help.demoArea = demoArea;
+        help.playGround = playGround;
+        help.demoTank = demoTankGo;
+
+        launcher.subCamera = subCamera;
+        launcher.demoArea = demoArea;
+        launcher.playGround = playGround;
+        launcher.authController = authGo;
+        launcher.loginArea = login;
+        launcher.startButton = start;
+        launcher.errorPopup = error;
+        launcher.confirmPopup = confirm;
+        launcher.helpArea = helpGo;
+    }
+
+    // ---- StageScene: the signed-in user and the stage buttons ----
+    static void Stage()
+    {
+        EnsureManager();
+        var network = Obj("Network Controller", null, false);
+        network.AddComponent<NetworkController>();
+        var stage = Obj("Stage Controller").AddComponent<StageController>();
+        stage.networkController = network;
+        var canvas = Panel("Canvas", null, true, 1280, 720);
+        stage.userArea = Panel("User Area", canvas, false);
+        Label("User Info", stage.userArea);
+        for (int i = 0; i <= 5; i++)
+        {
+            int n = i;
+            Btn($"Stage {i}", canvas, () => stage.ClickStageButton(n));
+        }
+        Btn("Back", canvas, () => stage.ClickMoveButton("LauncherScene"));
+        Btn("Full Screen", canvas, stage.ClickExpandButton);
+        Btn("Exit", canvas, stage.ClickExitButton);
+    }
+}
