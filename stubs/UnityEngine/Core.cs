@@ -263,6 +263,7 @@ namespace UnityEngine
         /// <summary>Forgets every object, for a fresh start (tests).</summary>
         public static void Reset()
         {
+            foreach (var root in Roots.ToList()) DestroyNow(root);
             Roots.Clear(); Behaviours.Clear(); Invokes.Clear(); Coroutines.Clear(); Destroyed.Clear();
             PendingScene = null; Quit = false; fixedAccumulator = 0; Suspend = 0;
             Time.Reset(); Input.Reset();
@@ -444,8 +445,7 @@ namespace UnityEngine
             Broadcast("Update");
             foreach (var inv in Invokes.Where(i => i.at <= Time.time).ToList())
             {
-                Invokes.Remove(inv);
-                if (!inv.owner.destroyed) Call(inv.owner, inv.method);
+                if (Invokes.Remove(inv) && !inv.owner.destroyed) Call(inv.owner, inv.method);
             }
             foreach (var co in Coroutines.ToList())
             {
