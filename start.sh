@@ -6,10 +6,8 @@ set -e
 cd "$(dirname "$0")"
 export PATH="$PWD/stubs/bin:$PATH"
 dotnet build example/Example.csproj -v q -nologo > /dev/null
-if [ -d stubs/contest-server ] && [ -f stubs/contest-server/ContestServer.csproj ]; then
-  dotnet build stubs/contest-server/ContestServer.csproj -v q -nologo > /dev/null
-  dotnet stubs/contest-server/bin/Debug/net10.0/ContestServer.dll 18080 &
-  server=$!
-  trap 'kill $server 2>/dev/null' EXIT
-fi
+dotnet build stubs/contest-server/ContestServer.csproj -v q -nologo > /dev/null
+dotnet stubs/contest-server/bin/Debug/net10.0/ContestServer.dll 18080 &
+server=$!
+trap 'kill $server 2>/dev/null' EXIT
 dotnet example/bin/Debug/net10.0/Example.dll "$@"

@@ -41,7 +41,8 @@ public static class Host
                 if (button == null) return $"no active button {rest}";
                 if (!button.IsInteractable()) return $"{rest} is not interactable";
                 EventSystem.current.currentSelectedGameObject = button.gameObject;
-                button.onClick.Invoke();
+                try { button.onClick.Invoke(); }
+                catch (Exception e) { Debug.LogException(e); }
                 return null;
             case "type":
                 string[] parts = rest.Split(' ', 2);

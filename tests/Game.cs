@@ -47,6 +47,19 @@ public static class Game
         }
     }
 
+    /// <summary>Runs frames, with a short real pause each, until the condition holds or the seconds run out.</summary>
+    public static bool Until(Func<bool> condition, float seconds = 10)
+    {
+        var clock = System.Diagnostics.Stopwatch.StartNew();
+        while (!condition())
+        {
+            if (clock.Elapsed.TotalSeconds > seconds) return false;
+            Host.Run(0.02f);
+            System.Threading.Thread.Sleep(2);
+        }
+        return true;
+    }
+
     public static GameObject Find(string name) =>
         Engine.All().FirstOrDefault(g => g.name == name && g.activeInHierarchy) ?? Engine.All().FirstOrDefault(g => g.name == name);
     public static bool Active(string name) => Find(name)?.activeInHierarchy == true;
