@@ -15,6 +15,7 @@ public static partial class Scenes
     {
         ["LauncherScene"] = Launcher,
         ["StageScene"] = Stage,
+        ["PlayStageScene"] = PlayStage,
     };
 
     // ---- helpers ----
@@ -180,5 +181,163 @@ public static partial class Scenes
         Btn("Back", canvas, () => stage.ClickMoveButton("LauncherScene"));
         Btn("Full Screen", canvas, stage.ClickExpandButton);
         Btn("Exit", canvas, stage.ClickExitButton);
+    }
+
+    static Material[] TankMaterials()
+    {
+        string[] colours = { "Blue", "Red", "Green", "Orange", "Skyblue", "Yellow" };
+        var materials = new Material[6];
+        for (int i = 0; i < 6; i++) materials[i] = new Material($"Tank {colours[i]}");
+        return materials;
+    }
+
+    /// <summary>A tank model: the "tank_tower" child carries the material.</summary>
+    static GameObject TankModel(string name, GameObject holder)
+    {
+        var tank = Prefab(name, holder);
+        Obj("tank_tower", tank).AddComponent<MeshRenderer>();
+        return tank;
+    }
+
+    static GameObject TankPrefab(GameObject holder)
+    {
+        var tankGo = TankModel("Tank", holder);
+        var tank = tankGo.AddComponent<Tank>();
+        tank.missilePrefab = Prefab("Missile", holder);
+        tank.smartMissilePrefab = Prefab("Smart Missile", holder);
+        tank.blastPrefab = Prefab("Blast", holder);
+        return tankGo;
+    }
+
+    static GameObject PlayerPanel(string name, GameObject parent, bool active = true)
+    {
+        var panel = Panel(name, parent, active, 250, 150);
+        panel.AddComponent<Image>();
+        foreach (var child in new[] { "Player Name", "Tank Health", "Missiles", "Smart Missiles", "Turn Count", "Command Box" })
+        {
+            var label = Label(child, panel);
+            label.AddComponent<Image>();
+        }
+        return panel;
+    }
+
+    static MapController MapControllerObject(GameObject holder, GameObject camera, GameObject playGround)
+    {
+        var map = Obj("Map Controller").AddComponent<MapController>();
+        map.mainCamera = camera;
+        map.playGround = playGround;
+        map.tankPrefab = TankModel("Map Tank", holder);
+        map.turretPrefab = Prefab("Turret", holder);
+        map.facilityPrefab = Prefab("Facility", holder);
+        map.grassPrefab = Prefab("Grass", holder);
+        map.waterPrefab = Prefab("Water", holder);
+        map.sandPrefab = Prefab("Sand", holder);
+        map.bogPrefab = Prefab("Bog", holder);
+        map.treesPrefab = Prefab("Trees", holder);
+        map.rocksPrefab = Prefab("Rocks", holder);
+        return map;
+    }
+
+    static GameObject[] SpeedButtons(GameObject parent, Action<int> setSpeed)
+    {
+        var buttons = new GameObject[6];
+        for (int i = 0; i < 6; i++)
+        {
+            int n = i;
+            buttons[i] = Btn($"Speed {i}", parent, () => setSpeed(n));
+        }
+        return buttons;
+    }
+
+    // ---- PlayStageScene: one practice stage or one evaluation step ----
+    static void PlayStage()
+    {
+        EnsureManager();
+        var prefabs = Obj("Prefabs", null, false);
+        var camera = Obj("Main Camera");
+        var playGround = Obj("Play Ground");
+        var map = MapControllerObject(prefabs, camera, playGround);
+        var controllerGo = Obj("Play Stage Controller");
+        var play = controllerGo.AddComponent<PlayStageController>();
+        var gameGo = Obj("Game Controller", null, false);
+        var game = gameGo.AddComponent<GameController>();
+        var canvas = Panel("Canvas", null, true, 1280, 720);
+
+        var mainScreen = Panel("Main Screen", canvas);
+        Panel("Screen Background", mainScreen);
+        play.wholeFrame = Panel("Whole Frame", canvas);
+        play.halfFrame = Panel("Half Frame", canvas);
+        play.miniFrame = Panel("Mini Frame", canvas);
+        play.codeEditor = Panel("Code Editor", canvas);
+        play.stageName = Label("Stage Name", canvas, "", false);
+        play.speedButtons = SpeedButtons(canvas, play.SetSpeed);
+        play.notification = Label("Notification", canvas, "", false);
+        Btn("Options", canvas, play.ClickOptionButton);
+        var debugging = Label("Debugging Panel", canvas);
+        var bottomFrame = Label("Bottom Frame", canvas, "", false);
+
+        play.overlay = Panel("Overlay", canvas, false);
+        var popup = Panel("Popup", canvas, false);
+        play.popup = popup;
+        play.popupTitle = Panel("Popup Title", popup);
+        play.popupTitle.AddComponent<Image>();
+        play.POPUP_TITLE_IMAGES = new Sprite[6];
+        for (int i = 0; i < 6; i++) play.POPUP_TITLE_IMAGES[i] = new Sprite { name = $"Stage {i} Title" };
+        play.starIcons = new GameObject[3];
+        for (int i = 0; i < 3; i++) { play.starIcons[i] = Panel($"Star {i + 1}", popup); play.starIcons[i].AddComponent<Image>(); }
+        play.resultImages = new[] { Label("Failed Image", popup, "Failed"), Label("Cleared Image", popup, "Cleared") };
+        Btn("Retry", popup, play.ClickRetryButton);
+        Btn("Return", popup, play.ClickReturnButton);
+
+        play.options = Panel("Options Panel", canvas, false);
+        Btn("Resume", play.options, play.ClickResumeButton);
+        Btn("Return", play.options, play.ClickReturnButton);
+
+        var evalPopup = Panel("Eval Popup", canvas, false);
+        play.evalPopup = evalPopup;
+        play.evalStageList = Label("Eval Stage List", evalPopup, "", false);
+        play.evalFailed = Label("Eval Failed", evalPopup, "Failed", false);
+        play.evalSuccess = Label("Eval Success", evalPopup, "Success", false);
+        play.evalMessage = Label("Eval Message", evalPopup, "", false);
+        play.staticMessage = Label("Static Message", evalPopup, "", false);
+        play.evalSkipButton = Btn("Skip", evalPopup, play.GoNextStage, false);
+        play.evalMainButton = Btn("Main", evalPopup, play.ClickReturnButton, false);
+        play.hintPopup = Panel("Hint Popup", canvas, false);
+        play.socreGuide = Panel("Score Guide", canvas, false);
+        play.starPrefab = Prefab("Eval Star", prefabs);
+        play.starPrefab.AddComponent<Image>();
+
+        var scoreGo = Obj("Score Register", null, false);
+        var score = scoreGo.AddComponent<ScoreRegister>();
+        score.playStageController = controllerGo;
+        score.evalMessage = play.evalMessage;
+        score.staticMessage = play.staticMessage;
+        score.evalSkipButton = play.evalSkipButton;
+        score.evalMainButton = play.evalMainButton;
+
+        play.mapController = map.gameObject;
+        play.gameController = gameGo;
+        play.scoreRegister = scoreGo;
+
+        game.playStageController = controllerGo;
+        game.mapController = map.gameObject;
+        game.mainScreen = mainScreen;
+        game.notification = play.notification;
+        game.debuggingPanel = debugging;
+        game.bottomFrame = bottomFrame;
+        game.mainCamera = camera;
+        game.playGround = playGround;
+        game.tankPrefab = TankPrefab(prefabs);
+        game.demoTankPrefab = TankModel("Preview Tank", prefabs);
+        game.missilePrefab = game.tankPrefab.GetComponent<Tank>().missilePrefab;
+        game.blastPrefab = game.tankPrefab.GetComponent<Tank>().blastPrefab;
+        game.playerPanelPrefab = PlayerPanel("Player Panel", prefabs);
+        game.tankMaterials = TankMaterials();
+        game.matBlue = game.tankMaterials[0];
+        game.matRed = game.tankMaterials[1];
+        game.matGreen = game.tankMaterials[2];
+        game.matOrange = game.tankMaterials[3];
+        game.matSkyblue = game.tankMaterials[4];
+        game.matYellow = game.tankMaterials[5];
     }
 }

@@ -16,7 +16,8 @@ namespace UnityEngine
 
     public class Object
     {
-        public string name { get; set; } = "";
+        string _name = "";
+        public virtual string name { get => _name; set => _name = value; }
         internal bool destroyed;
 
         static bool IsNull(Object o) => o is null || o.destroyed;
@@ -87,7 +88,6 @@ namespace UnityEngine
             }
             Component c = (Component)Activator.CreateInstance(type);
             c.gameObject = this;
-            c.name = name;
             components.Add(c);
             if (c is MonoBehaviour mb) Engine.Behaviours.Add(mb);
             Engine.Refresh(this);
@@ -116,6 +116,7 @@ namespace UnityEngine
     public class Component : Object
     {
         public GameObject gameObject { get; internal set; }
+        public override string name { get => gameObject.name; set => gameObject.name = value; }
         public Transform transform => gameObject.transform;
         public string tag { get => gameObject.tag; set => gameObject.tag = value; }
         public T GetComponent<T>() => gameObject.GetComponent<T>();
@@ -174,7 +175,7 @@ namespace UnityEngine
 
         internal void Replace(Transform other)
         {
-            other.gameObject = gameObject; other.name = name;
+            other.gameObject = gameObject;
             other._parent = _parent; other.children = children;
             other.localPosition = localPosition; other.localRotation = localRotation; other.localScale = localScale;
             foreach (var c in children) c._parent = other;
