@@ -17,6 +17,7 @@ public sealed class StageClient : IDisposable
     }
 
     public bool Closed { get; private set; }
+    public bool HasData => tcp.Available > 0;
 
     /// <summary>Runs frames until a view (or the end) arrives.</summary>
     public string Read(float seconds = 30)
