@@ -16,6 +16,8 @@ public static partial class Scenes
         ["LauncherScene"] = Launcher,
         ["StageScene"] = Stage,
         ["PlayStageScene"] = PlayStage,
+        ["BattleScene"] = Battle,
+        ["PlayBattleScene"] = PlayBattle,
     };
 
     // ---- helpers ----
@@ -339,5 +341,68 @@ public static partial class Scenes
         game.matOrange = game.tankMaterials[3];
         game.matSkyblue = game.tankMaterials[4];
         game.matYellow = game.tankMaterials[5];
+    }
+
+    // ---- BattleScene: up to six clients join team A or B ----
+    static void Battle()
+    {
+        EnsureManager();
+        var prefabs = Obj("Prefabs", null, false);
+        var battle = Obj("Battle Controller").AddComponent<BattleController>();
+        var network = Obj("Network Controller", null, false);
+        network.AddComponent<NetworkController>();
+        var canvas = Panel("Canvas", null, true, 1280, 720);
+        battle.networkController = network;
+        battle.mainScreen = Panel("Main Screen", canvas);
+        battle.teamA = Label("Team A", battle.mainScreen, "Team A");
+        battle.teamB = Label("Team B", battle.mainScreen, "Team B");
+        var alert = Panel("Alert Popup", canvas, false);
+        Label("Alert Message", alert);
+        Btn("OK", alert, () => alert.SetActive(false));
+        battle.alertPopup = alert;
+        battle.tankPrefab = TankPrefab(prefabs);
+        battle.playerBoxPrefab = Label("Player Box", prefabs);
+        battle.mapButtons = new[] { Btn("Map 1", canvas, () => battle.ClickBattleIndex(0)), Btn("Map 2", canvas, () => battle.ClickBattleIndex(1)) };
+        Btn("Back", canvas, () => battle.ClickMoveButton("LauncherScene"));
+        Btn("Full Screen", canvas, battle.ClickExpandButton);
+        Btn("Go", canvas, battle.ClickGoButton);
+        Btn("Exit", canvas, battle.ClickExitButton);
+    }
+
+    // ---- PlayBattleScene: the battle of the tanks that joined ----
+    static void PlayBattle()
+    {
+        EnsureManager();
+        var prefabs = Obj("Prefabs", null, false);
+        var camera = Obj("Main Camera");
+        var map = MapControllerObject(prefabs, camera, Obj("Play Ground"));
+        var controllerGo = Obj("Play Battle Controller");
+        var play = controllerGo.AddComponent<PlayBattleController>();
+        var gameGo = Obj("B Game Controller", null, false);
+        var game = gameGo.AddComponent<BGameController>();
+        var canvas = Panel("Canvas", null, true, 1280, 720);
+
+        for (int i = 1; i <= 6; i++) game.playerPanels.Add(PlayerPanel($"Player Panel {i}", canvas, false));
+        game.turretPanel0 = Label("Turret Panel A", canvas);
+        game.turretPanel1 = Label("Turret Panel B", canvas);
+        game.debuggingPanel = Label("Debugging Panel", canvas);
+        game.tankMaterials = TankMaterials();
+        game.playBattleController = controllerGo;
+        game.mapController = map.gameObject;
+
+        play.mapController = map.gameObject;
+        play.bGameController = gameGo;
+        play.stageName = Label("Stage Name", canvas, "", false);
+        play.speedButtons = SpeedButtons(canvas, play.SetSpeed);
+        Btn("Options", canvas, play.ClickOptionButton);
+        play.overlay = Panel("Overlay", canvas, false);
+        play.popup = Panel("Popup", canvas, false);
+        Label("Result", play.popup);
+        Btn("Return", play.popup, play.ClickReturnButton);
+        play.options = Panel("Options Panel", canvas, false);
+        Btn("Resume", play.options, play.ClickResumeButton);
+        Btn("Return", play.options, play.ClickReturnButton);
+        play.leftArrow = Panel("Left Arrow", play.popup, false);
+        play.rightArrow = Panel("Right Arrow", play.popup, false);
     }
 }

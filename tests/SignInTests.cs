@@ -73,7 +73,8 @@ public class SignInTests : IDisposable
         Assert.True(GameManager.manager.isStarter);
         Assert.Equal("LG00000112", GameManager.manager.leagueId);
         Assert.Contains("check contest=CT00000026 league=LG00000112 team=TEAM01 -> ok", server.Log);
-        Assert.True(Game.Active("Confirm Popup"));
+        Game.Do("click Yes", "wait 0.1");
+        Assert.Equal("BattleScene", Engine.ActiveScene);
 
         SignIn("Battle", "TEAM01", "WRONG");
         Assert.Contains("check contest=CT00000026 league=LG00000111 team=TEAM01 -> refused", server.Log);
