@@ -18,6 +18,8 @@ public static partial class Scenes
         ["PlayStageScene"] = PlayStage,
         ["BattleScene"] = Battle,
         ["PlayBattleScene"] = PlayBattle,
+        ["TurretScene"] = TurretScene,
+        ["TankScene"] = TankScene,
     };
 
     // ---- helpers ----
@@ -404,5 +406,139 @@ public static partial class Scenes
         Btn("Return", play.options, play.ClickReturnButton);
         play.leftArrow = Panel("Left Arrow", play.popup, false);
         play.rightArrow = Panel("Right Arrow", play.popup, false);
+    }
+
+    /// <summary>Sets a serialized field, private ones too, as the inspector does.</summary>
+    static void Set(object target, string field, object value) =>
+        target.GetType().GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic).SetValue(target, value);
+
+    static GameObject Box(string name, string tag, Vector3 position, Vector3 scale, GameObject parent = null)
+    {
+        var go = Obj(name, parent);
+        go.tag = tag;
+        go.transform.position = position;
+        go.transform.localScale = scale;
+        go.AddComponent<BoxCollider>();
+        return go;
+    }
+
+    /// <summary>An effect that removes itself once its particle systems have played.</summary>
+    static GameObject EffectPrefab(string name, GameObject holder)
+    {
+        var effect = Prefab(name, holder);
+        effect.AddComponent<ParticleSystemDestroyAfterFinished>();
+        Obj("Sparks", effect).AddComponent<ParticleSystem>().duration = 1f;
+        Obj("Smoke", effect).AddComponent<ParticleSystem>().duration = 1.5f;
+        return effect;
+    }
+
+    static GameObject Target(string name, Vector3 position, GameObject holder, GameObject canvas)
+    {
+        var target = Box(name, "Target", position, new Vector3(2, 2, 2));
+        var damage = target.AddComponent<TargetDamageBehaviour>();
+        Set(damage, "maxHealth", 300f);
+        Set(damage, "explosionEffect", EffectPrefab($"{name} Explosion", holder));
+        Set(target.AddComponent<TargetUIUpdate>(), "txtCurrentHealth", Label($"{name} Health", canvas).GetComponent<Text>());
+        return target;
+    }
+
+    /// <summary>The grenade turret with its prefabs, texts, sounds and barrel animation, wired.</summary>
+    static GrenadeTurretController Turret(GameObject parent, GameObject holder, GameObject canvas)
+    {
+        var turretGo = Obj("Grenade Turret", parent);
+        var turret = turretGo.AddComponent<GrenadeTurretController>();
+        var tower = Obj("Tower", turretGo);
+        tower.transform.localPosition = new Vector3(0, 1, 0);
+        var barrel = Obj("Barrel Holder", tower);
+        barrel.transform.localPosition = new Vector3(0, 0.5f, 0);
+        var spawn = Obj("Grenade Spawn", barrel);
+        spawn.transform.localPosition = new Vector3(0, 0, 1.5f);
+        var fireSpawn = Obj("Fire Effect Spawn", barrel);
+        fireSpawn.transform.localPosition = new Vector3(0, 0, 1.6f);
+        turret.transformTurretTower = tower.transform;
+        turret.transformBarrelHolder = barrel.transform;
+        turret.transformGrenadeSpawn = spawn.transform;
+        turret.transformFireEffectSpawn = fireSpawn.transform;
+        turret.useTowerRotationBoundaries = true;
+        turret.towerRotationBoundary = 45;
+        turret.towerRotationSpeed = 30;
+        turret.barrelHolderRotationBoundaries = new Vector2(0, 60);
+        turret.barrelHolderRotationSpeed = 20;
+        turret.grenadePoolSize = 3;
+        turret.allowGrenadePoolRollOver = true;
+        turret.maxGrenadeAmmo = 8;
+        turret.startGrenadeAmmo = 4;
+        turret.fireFrequency = 1;
+
+        var grenade = Prefab("Grenade", holder);
+        grenade.transform.localScale = new Vector3(0.3f, 0.3f, 0.3f);
+        grenade.AddComponent<Rigidbody>().mass = 1;
+        grenade.AddComponent<CapsuleCollider>();
+        var grenadeController = grenade.AddComponent<GrenadeController>();
+        grenadeController.launchImpulseForce = 15;
+        grenadeController.explosionRadius = 5;
+        grenadeController.maxExplosionDamage = 250;
+        grenadeController.grenadeModel = Obj("Grenade Model", grenade);
+        grenadeController.explosionEffectPrefab = EffectPrefab("Explosion", holder);
+        turret.grenadePrefab = grenade;
+        turret.fireEffectPrefab = EffectPrefab("Fire Effect", holder);
+        turret.crosshairPrefab = Prefab("Crosshair", holder);
+
+        var arc = Prefab("Arc Calculator", holder);
+        var calculator = arc.AddComponent<ArcDisplayCalculator>();
+        Set(calculator, "displayPrefab", Prefab("Arc Marker", holder));
+        var hitChecker = Prefab("Hit Checker", holder);
+        hitChecker.AddComponent<HitChecker>();
+        Set(calculator, "hitCheckerPrefab", hitChecker);
+        turret.arcDisplayCalculatorPrefab = arc;
+
+        var details = Obj("Turret UI Details").AddComponent<TurretUIDetails>();
+        Set(details, "grenadeTurretController", turret);
+        Set(details, "txtCurrentAmmo", Label("Ammo Text", canvas).GetComponent<Text>());
+        Set(details, "txtCurrentDistanceToTarget", Label("Distance Text", canvas).GetComponent<Text>());
+        Set(details, "txtCurrentFlightTime", Label("Flight Time Text", canvas).GetComponent<Text>());
+
+        var sound = turretGo.AddComponent<TurretSoundController>();
+        Set(sound, "sndFireGrenade", new AudioClip("fire grenade"));
+        Set(sound, "sndEmptyTurret", new AudioClip("empty turret"));
+        Set(sound, "sndReloadedTurret", new AudioClip("reloaded turret"));
+        turretGo.AddComponent<AudioSource>();
+        var animation = barrel.AddComponent<TurretBarrelAnimationTrigger>();
+        Set(animation, "animBarrelMotion", barrel.AddComponent<Animator>());
+        turret.OnFiredGrenade.AddListener(sound.fnc_playFireSound);
+        turret.OnFiredGrenade.AddListener(animation.fnc_playFireGrenadeAnim);
+        turret.OnEmpty.AddListener(sound.fnc_playEmptySound);
+        turret.OnReloaded.AddListener(sound.fnc_playReloadSound);
+        return turret;
+    }
+
+    // ---- TurretScene: the grenade turret, keyboard driven, and two targets ----
+    static void TurretScene()
+    {
+        var holder = Obj("Prefabs", null, false);
+        var canvas = Panel("Canvas", null, true, 1280, 720);
+        Box("Ground", "Ground", new Vector3(0, -0.5f, 10), new Vector3(20, 1, 30));
+        Target("Target 1", new Vector3(0, 1, 12), holder, canvas);
+        Target("Target 2", new Vector3(5, 1, 18), holder, canvas);
+        var turret = Turret(null, holder, canvas);
+        Set(Obj("Key Input Controller").AddComponent<KeyInputController>(), "turretCntrl", turret);
+    }
+
+    // ---- TankScene: the same turret on a drivable tank ----
+    static void TankScene()
+    {
+        var holder = Obj("Prefabs", null, false);
+        var canvas = Panel("Canvas", null, true, 1280, 720);
+        Box("Ground", "Ground", new Vector3(0, -0.5f, 0), new Vector3(200, 1, 200));
+        var tank = Obj("Tank");
+        var body = tank.AddComponent<Rigidbody>();
+        body.mass = 10;
+        body.drag = 1;
+        body.constraints = RigidbodyConstraints.FreezePositionY;
+        var mover = tank.AddComponent<TankMover>();
+        var turret = Turret(tank, holder, canvas);
+        var input = tank.AddComponent<TankInputController>();
+        Set(input, "turretCntrl", turret);
+        Set(input, "tankMover", mover);
     }
 }
