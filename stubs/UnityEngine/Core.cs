@@ -160,7 +160,6 @@ namespace UnityEngine
             return co;
         }
         public void StopCoroutine(Coroutine co) { if (co != null) co.stopped = true; }
-        public void StopAllCoroutines() { foreach (var co in Engine.Coroutines.Where(c => c.owner == (object)this)) co.stopped = true; }
         public void Invoke(string methodName, float time) => Engine.Invokes.Add((this, methodName, Time.time + time));
         public void CancelInvoke() => Engine.Invokes.RemoveAll(i => ReferenceEquals(i.owner, this));
     }
@@ -214,8 +213,8 @@ namespace UnityEngine
             get => _parent == null ? localRotation : _parent.rotation * localRotation;
             set => localRotation = _parent == null ? value : Quaternion.Inverse(_parent.rotation) * value;
         }
-        public Vector3 eulerAngles { get => rotation.eulerAngles; set => rotation = Quaternion.Euler(value); }
-        public Vector3 localEulerAngles { get => localRotation.eulerAngles; set => localRotation = Quaternion.Euler(value); }
+        public Vector3 eulerAngles => rotation.eulerAngles;
+        public Vector3 localEulerAngles => localRotation.eulerAngles;
         public Vector3 forward { get => rotation * Vector3.forward; set => rotation = Quaternion.LookRotation(value); }
         public Vector3 up => rotation * Vector3.up;
         public void Rotate(Vector3 axis, float angle, Space relativeTo = Space.Self)
@@ -435,7 +434,6 @@ namespace UnityEngine
             {
                 fixedAccumulator -= step;
                 Time.deltaTime = step;
-                Time.fixedTime += step;
                 Broadcast("FixedUpdate");
                 Physics.Simulate(step);
             }

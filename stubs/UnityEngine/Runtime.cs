@@ -12,12 +12,11 @@ namespace UnityEngine
         public static float timeScale = 1f;
         public static float deltaTime { get; internal set; } = 0.02f;
         public static float time { get; internal set; }
-        public static float fixedTime { get; internal set; }
         public static float unscaledTime { get; internal set; }
-        internal static void Reset() { timeScale = 1; time = fixedTime = unscaledTime = 0; deltaTime = 0.02f; }
+        internal static void Reset() { timeScale = 1; time = unscaledTime = 0; deltaTime = 0.02f; }
     }
 
-    public enum KeyCode { None, Q, E, R, T, Keypad2, Keypad4, Keypad6, Keypad8, Space }
+    public enum KeyCode { None, Q, E, R, T, Keypad2, Keypad4, Keypad6, Keypad8 }
 
     /// <summary>Input state, set by the host from its commands.</summary>
     public static class Input
@@ -58,7 +57,6 @@ namespace UnityEngine
     {
         static readonly object gate = new object();
         public static void Log(object message) { lock (gate) Console.Error.WriteLine(message); }
-        public static void LogWarning(object message) => Log(message);
         public static void LogError(object message) => Log("ERROR: " + message);
         public static void LogException(Exception e) => Log("EXCEPTION: " + e);
         public static void LogFormat(string format, params object[] args) => Log(string.Format(format, args));
@@ -100,7 +98,6 @@ namespace UnityEngine.Events
     {
         readonly List<UnityAction> listeners = new List<UnityAction>();
         public void AddListener(UnityAction call) => listeners.Add(call);
-        public void RemoveAllListeners() => listeners.Clear();
         public void Invoke() { foreach (var l in listeners.ToList()) l(); }
     }
 }
