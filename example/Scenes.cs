@@ -409,10 +409,10 @@ public static partial class Scenes
     }
 
     /// <summary>Sets a serialized field, private ones too, as the inspector does.</summary>
-    static void Set(object target, string field, object value) =>
+    public static void Set(object target, string field, object value) =>
         target.GetType().GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic).SetValue(target, value);
 
-    static GameObject Box(string name, string tag, Vector3 position, Vector3 scale, GameObject parent = null)
+    public static GameObject Box(string name, string tag, Vector3 position, Vector3 scale, GameObject parent = null)
     {
         var go = Obj(name, parent);
         go.tag = tag;

@@ -4,20 +4,8 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-public class EvaluationTests : IDisposable
+public class EvaluationTests : WithContestServer
 {
-    readonly ContestServer server;
-
-    public EvaluationTests()
-    {
-        int port = SignInTests.FreePort();
-        server = new ContestServer(port);
-        server.Start();
-        Scenes.ContestServerUrl = $"http://127.0.0.1:{port}/api";
-    }
-
-    public void Dispose() => server.Stop();
-
     static StageClient StartEvaluation(string id, string key)
     {
         Game.Start("LauncherScene");

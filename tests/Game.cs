@@ -67,3 +67,28 @@ public static class Game
     public static Color Colour(string name) => Find(name).GetComponent<Image>().color;
     public static bool Interactable(string name) => Find(name).GetComponent<Selectable>().interactable;
 }
+
+/// <summary>Tests that sign in: the contest server's stand-in on a free port, the launcher pointed at it.</summary>
+public abstract class WithContestServer : IDisposable
+{
+    protected readonly ContestServer server;
+
+    public static int FreePort()
+    {
+        var l = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+        l.Start();
+        int port = ((System.Net.IPEndPoint)l.LocalEndpoint).Port;
+        l.Stop();
+        return port;
+    }
+
+    protected WithContestServer()
+    {
+        int port = FreePort();
+        server = new ContestServer(port);
+        server.Start();
+        Scenes.ContestServerUrl = $"http://127.0.0.1:{port}/api";
+    }
+
+    public void Dispose() => server.Stop();
+}

@@ -6,17 +6,7 @@ using Xunit;
 
 public class KitRuleTests
 {
-    static void Set(object target, string field, object value) =>
-        target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).SetValue(target, value);
-
-    static GameObject Box(string name, string tag, Vector3 position)
-    {
-        var go = new GameObject(name) { tag = tag };
-        go.transform.position = position;
-        go.transform.localScale = new Vector3(2, 2, 2);
-        go.AddComponent<BoxCollider>();
-        return go;
-    }
+    static GameObject Box(string name, string tag, Vector3 position) => Scenes.Box(name, tag, position, new Vector3(2, 2, 2));
 
     [Fact]
     public void ProjectileHeightPositionAndFlightTime()
@@ -104,7 +94,7 @@ public class KitRuleTests
         var effect = new GameObject("Boom");
         effect.SetActive(false);
         var target = new GameObject("Target").AddComponent<TargetDamageBehaviour>();
-        Set(target, "explosionEffect", effect);
+        Scenes.Set(target, "explosionEffect", effect);
         int destroyed = 0;
         target.OnDestroyedObject.AddListener(() => destroyed++);
         target.fnc_addDamage(500);

@@ -1,34 +1,11 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using UnityEngine;
 using Xunit;
 
-public class SignInTests : IDisposable
+public class SignInTests : WithContestServer
 {
-    readonly ContestServer server;
-
-    public static int FreePort()
-    {
-        var l = new TcpListener(IPAddress.Loopback, 0);
-        l.Start();
-        int port = ((IPEndPoint)l.LocalEndpoint).Port;
-        l.Stop();
-        return port;
-    }
-
-    public SignInTests()
-    {
-        int port = FreePort();
-        server = new ContestServer(port);
-        server.Start();
-        Scenes.ContestServerUrl = $"http://127.0.0.1:{port}/api";
-    }
-
-    public void Dispose() => server.Stop();
-
     static void SignIn(string mode, string id, string key)
     {
         Game.Start("LauncherScene");
