@@ -83,9 +83,13 @@ public static class Host
         return sb.ToString().TrimEnd();
     }
 
+    /// <summary>The active object so named, else any object so named.</summary>
+    public static GameObject Find(string name) =>
+        Engine.All().FirstOrDefault(g => g.name == name && g.activeInHierarchy) ?? Engine.All().FirstOrDefault(g => g.name == name);
+
     static string ShowOne(string name)
     {
-        var go = Engine.All().FirstOrDefault(g => g.name == name && g.activeInHierarchy) ?? Engine.All().FirstOrDefault(g => g.name == name);
+        var go = Find(name);
         if (go == null) return $"no object {name}";
         var sb = new StringBuilder($"{go.name}: active {go.activeInHierarchy}, position {go.transform.position}, rotation {go.transform.eulerAngles}");
         if (go.GetComponent<InputField>() is InputField f) sb.Append($", text {f.text}");

@@ -60,8 +60,7 @@ public static class Game
         return true;
     }
 
-    public static GameObject Find(string name) =>
-        Engine.All().FirstOrDefault(g => g.name == name && g.activeInHierarchy) ?? Engine.All().FirstOrDefault(g => g.name == name);
+    public static GameObject Find(string name) => Host.Find(name);
     public static bool Active(string name) => Find(name)?.activeInHierarchy == true;
     public static string Text(string name) => Find(name).GetComponentInChildren<Text>().text;
     public static Color Colour(string name) => Find(name).GetComponent<Image>().color;
