@@ -129,7 +129,7 @@ public class AuthController : MonoBehaviour
                 string requestUri = $"{baseUrl}{authPath}&contestId={contestId}&leagueId={leagueId}&teamId={UnityWebRequest.EscapeURL(teamId)}&teamToken={UnityWebRequest.EscapeURL(teamKey)}";
 
                 // add header option application/json, utf-8 encoded
-                UnityWebRequest www = UnityWebRequest.Get(requestUri);
+                using UnityWebRequest www = UnityWebRequest.Get(requestUri);
                 www.SetRequestHeader("Content-Type", "application/json; charset=UTF-8");
 
                 // send web request

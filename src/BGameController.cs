@@ -225,17 +225,17 @@ public class BGameController : MonoBehaviour
             {
                 // Team B mirrors team A from the far corner; on a 10x10 map B1 sits at (9, 8)
                 // facing 270.
-                x = mapSize[0] - 1; y = mapSize[1] - 2; deg = 270; sName = "B1";
+                x = mapSize[1] - 1; y = mapSize[0] - 2; deg = 270; sName = "B1";
                 aliveB++;
             }
             else if (playerno == 3)
             {
-                x = mapSize[0] - 1; y = mapSize[1] - 4; deg = 270; sName = "B2";
+                x = mapSize[1] - 1; y = mapSize[0] - 4; deg = 270; sName = "B2";
                 aliveB++;
             }
             else if (playerno == 5)
             {
-                x = mapSize[0] - 1; y = mapSize[1] - 6; deg = 270; sName = "B3";
+                x = mapSize[1] - 1; y = mapSize[0] - 6; deg = 270; sName = "B3";
                 aliveB++;
             }
 
@@ -439,6 +439,8 @@ public class BGameController : MonoBehaviour
         endForced = true;
         GameManager.manager.SetState(STATE.ENDED);
         GameManager.manager.SetProceed(PROCEED.STOPPED);
+        // A turn pass still pending would go on to the next player after the end.
+        GameManager.manager.SetTurnPass(false);
     }
 
     public void HitPlayer(string targetTank)

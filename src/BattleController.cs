@@ -165,6 +165,11 @@ public class BattleController : MonoBehaviour
 
         // Any other command stops the proceed state.
         GameManager.manager.SetProceed(PROCEED.STOPPED);
+
+        // The client that sent it has not joined yet and holds the next join number: read its next
+        // message.
+        NetworkController network = networkController.GetComponent<NetworkController>();
+        network.ReceiveFromClient(network.GetCilent(playerJoinNo));
     }
 
 

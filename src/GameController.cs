@@ -239,6 +239,8 @@ public class GameController : MonoBehaviour {
 
         gameManager.SetState(STATE.ENDED);
         GameManager.manager.SetProceed(PROCEED.STOPPED);
+        // A turn pass still pending would send the map again after the end.
+        gameManager.SetTurnPass(false);
     }
 
     /// <summary>
@@ -766,16 +768,16 @@ public class GameController : MonoBehaviour {
                 zpos = 5;
                 addedPosition = "A3";
             } else if (playerNo == 1) {
-                ypos = mapSize[0] - 1;
-                zpos = mapSize[1] - 2;
+                ypos = mapSize[1] - 1;
+                zpos = mapSize[0] - 2;
                 addedPosition = "B1";
             } else if (playerNo == 3) {
-                ypos = mapSize[0] - 1;
-                zpos = mapSize[1] - 6;
+                ypos = mapSize[1] - 1;
+                zpos = mapSize[0] - 6;
                 addedPosition = "B2";
             } else if (playerNo == 5) {
-                ypos = mapSize[0] - 1;
-                zpos = mapSize[1] - 6;
+                ypos = mapSize[1] - 1;
+                zpos = mapSize[0] - 6;
                 addedPosition = "B3";
             }
 
@@ -1105,9 +1107,9 @@ public class GameController : MonoBehaviour {
                     gameManager.ClearStageScores();
                 }
 
-                // A failure stores 0 stars and 0 points for the stage and skips star calculation,
-                // so current stars keep their previous value.
+                // A failure stores 0 stars and 0 points for the stage and skips star calculation.
                 if (isFailed) {
+                    gameManager.SetCurrentStars(0);
                     gameManager.SetStageStars(currentStage, 0);
                     gameManager.SetStageScore(currentStage, 0);
                 } else if (currentStage == 1) {

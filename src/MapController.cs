@@ -98,8 +98,8 @@ public class MapController : MonoBehaviour
     /// </summary>
     void PlaceTilesAndThigs() {
       // 입력받은 맵의 TILE 정보를 바탕으로, 타일 배치
-      int xSize = mapSize[0];
-      int zSize = mapSize[1];
+      int xSize = mapSize[1];
+      int zSize = mapSize[0];
       
       for (int i = 0; i < zSize; i++) {
         // 줄 기준 (z axis)
@@ -259,11 +259,11 @@ public class MapController : MonoBehaviour
     // 지정된 위치 map 정보를 return
     public string GetPosition(int posX, int posZ) {
             // z 좌표컨트롤이 즉, 배열의 행 위치
-            int z = mapSize[1]-posZ-1; // 배열의 행 위치 zero based.
+            int z = mapSize[0]-posZ-1; // 배열의 행 위치 zero based.
 
             // x 좌표는 즉 배열의 열 위치 zero - based
             int x = posX;
-            // Unlike the other getters, this one flips coordinates itself (row = mapSize[1] - posZ
+            // Unlike the other getters, this one flips coordinates itself (row = mapSize[0] - posZ
             // - 1, column = posX) and does no bounds check.
             Debug.Log("[MAP CONTROL] target: " + playMap[z, x] + "(" + x + ", " + z + ")");
             return playMap[z, x];
@@ -355,8 +355,8 @@ public class MapController : MonoBehaviour
 
     // {row, col} return {x, z}
     public int[] ConvertArrayIndexToPosition(int[] arrayIndex) {
-        int x = arrayIndex[0];
-        int z = mapSize[1] - arrayIndex[1] - 1;
-        return new int[2] {z, x};
+        int x = arrayIndex[1];
+        int z = mapSize[0] - arrayIndex[0] - 1;
+        return new int[2] {x, z};
     }
 }

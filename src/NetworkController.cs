@@ -45,8 +45,8 @@ public class NetworkController : MonoBehaviour
     private Dictionary<int, Socket> connectedClients = new Dictionary<int, Socket>();
 
     /// <summary>
-    /// Grows by one per accepted connection and is never reused, so the first client is key 0, the
-    /// second key 1.
+    /// Grows by one per accepted connection, so the first client is key 0, the second key 1. Only a
+    /// client that leaves the battle lobby before joining gives its number back.
     /// </summary>
     private int clientNo = 0; // 접속 클라이언트 구분을 위한 index 번호
     private int maxClients; // 서버에서 접속을 허용할 최대 클라이언트 수
@@ -158,7 +158,25 @@ public class NetworkController : MonoBehaviour
         AsyncObject obj = (AsyncObject)ar.AsyncState;
 
         // 상대방으로 부터 수신된 패킷의 바이트 수를 확인
-        int receiveDataSize = obj.workingSocket.EndReceive(ar);
+        int receiveDataSize = 0;
+        try
+        {
+            receiveDataSize = obj.workingSocket.EndReceive(ar);
+        }
+        catch (SocketException e) when (e.SocketErrorCode == SocketError.ConnectionReset)
+        {
+            Debug.Log(e);
+        }
+
+        // A client that closes before joining frees its number, so the next join still gets the
+        // socket with its own number, and the lobby waits for another connection.
+        if (receiveDataSize == 0)
+        {
+            connectedClients.Remove(--clientNo);
+            obj.workingSocket.Close();
+            WaitingForConnection();
+            return;
+        }
 
         // 패킷의 정보를 확인
         // 수신한 데이타 Size만큼 배열 생성 

@@ -179,8 +179,9 @@ public class PlayBattleController : MonoBehaviour
 
     public void ClickResumeButton()
     {
-        // Resumes at 1x regardless of the speed button chosen before.
-        Time.timeScale = 1f;
+        // Resumes at 1x regardless of the speed button chosen before; the buttons and the stored
+        // speed follow.
+        SetSpeed(1);
 
         // 원래 State로 돌아감
         GameManager.manager.SetState(currentState);

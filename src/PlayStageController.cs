@@ -331,8 +331,9 @@ public class PlayStageController : MonoBehaviour
     }
 
     public void ClickResumeButton() {
-      // Resume always sets speed 1, whichever speed button was chosen before.
-      Time.timeScale = 1;
+      // Resume always sets speed 1, whichever speed button was chosen before; the buttons and the
+      // stored speed follow.
+      SetSpeed(1);
       GameManager.manager.SetState(currentState);
       overlay.SetActive(false);
       options.SetActive(false);

@@ -45,7 +45,7 @@ public class ScoreRegister : MonoBehaviour
 
     // PostWwwForm only sets up the POST. The body and handlers are replaced next, so the request
     // sends raw UTF-8 JSON.
-    UnityWebRequest www = UnityWebRequest.PostWwwForm(url, jsonStr);
+    using UnityWebRequest www = UnityWebRequest.PostWwwForm(url, jsonStr);
 
     byte[] postBytes = new System.Text.UTF8Encoding().GetBytes(jsonStr);
 		www.uploadHandler = (UploadHandler) new UploadHandlerRaw(postBytes);
@@ -82,7 +82,7 @@ public class ScoreRegister : MonoBehaviour
     // comma included.
     string hashStr = contestId + "," + leagueId + ",[" + teamId + "," + teamToken + "," + point.ToString() + "],";
     Debug.Log("hashing str for team: " + teamId);
-    System.Security.Cryptography.SHA256CryptoServiceProvider hasher = new System.Security.Cryptography.SHA256CryptoServiceProvider();
+    using System.Security.Cryptography.SHA256CryptoServiceProvider hasher = new System.Security.Cryptography.SHA256CryptoServiceProvider();
 
     byte[] targetBytes = System.Text.Encoding.UTF8.GetBytes(hashStr);
     // Produces lowercase hex with no dashes, 64 characters long.

@@ -160,6 +160,10 @@ public class Tank : MonoBehaviour {
                         Decode(this.leftArgunemt);
                     } else if (this.leftCommand.Equals("S")) {
                         Stay();
+                    } else {
+                        // An unreadable follow-up passes the turn, as an unreadable command does.
+                        GameManager.manager.SetProceed(PROCEED.STOPPED);
+                        GameManager.manager.SetTurnPass(true);
                     }
                     this.leftCommand = string.Empty;
                     this.leftArgunemt = string.Empty;
@@ -942,8 +946,8 @@ public class Tank : MonoBehaviour {
     }
 
     /// <summary>
-    /// Each send is followed right away by a receive for the reply. Errors are only logged, so a
-    /// failed send leaves no read waiting and starts no timer.
+    /// Each send is followed right away by a receive for the reply. A failed send is handled as a
+    /// closed connection, since no reply can come.
     /// </summary>
     public void SendMapToClient() {
         try {
@@ -958,6 +962,7 @@ public class Tank : MonoBehaviour {
             }
         } catch (Exception e) {
             Debug.Log(e.ToString());
+            SetCommand(string.Empty);
         }
     }
     public void SendEndSignal() {
@@ -977,15 +982,14 @@ public class Tank : MonoBehaviour {
             "[{0}][{1}] Host data has been sent.",
             this.UNIQUE_NAME, this.playerNo
         ));
-
-        // The reply deadline starts only once the send has completed. That way a slow send does
-        // not eat into the client's WAITING_SECONDS.
-        this.targetTime = DateTime.Now.AddSeconds(this.WAITING_SECONDS);
-        this.timeCounting = true;
     }
     public void ReceiveFromClient() {
         AsyncObject obj = new AsyncObject(1024);
         obj.workingSocket = this.socket;
+        // The reply deadline starts before the read, so a reply that comes before the send has
+        // completed cannot be followed by a deadline.
+        this.targetTime = DateTime.Now.AddSeconds(this.WAITING_SECONDS);
+        this.timeCounting = true;
         // A single read takes at most 1024 bytes. A longer command, or one split across packets,
         // arrives as several separate reads.
         this.socket.BeginReceive(obj.buffer, 0, 1024, 0, DataReceived, obj);
@@ -1002,9 +1006,15 @@ public class Tank : MonoBehaviour {
         this.timeCounting = false;
         this.targetTime = DateTime.MaxValue;
         AsyncObject obj = (AsyncObject)ar.AsyncState;
-        // EndReceive returns 0 when the peer has closed the connection. The resulting empty string
-        // reaches HandleReceivedData, which treats it as a disconnect.
-        int recv = obj.workingSocket.EndReceive(ar);
+        // EndReceive returns 0 when the peer has closed the connection, and a reset connection is
+        // taken the same way. The resulting empty string reaches HandleReceivedData, which treats
+        // it as a disconnect.
+        int recv = 0;
+        try {
+            recv = obj.workingSocket.EndReceive(ar);
+        } catch (SocketException e) when (e.SocketErrorCode == SocketError.ConnectionReset) {
+            Debug.Log(e.ToString());
+        }
 
         var tempBuffer = new byte[recv];
         Array.Copy(obj.buffer, tempBuffer, recv);

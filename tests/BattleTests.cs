@@ -58,9 +58,17 @@ public class BattleTests
         Assert.True(new Vector3(510, -170, 0) == Lobby.players["teamb"][0].transform.localPosition);
         using var c = new StageClient();
         c.Send("hello");
+        // Its first read starts as it is accepted; a later message must not share it.
+        Assert.True(Game.Until(() => GameManager.manager.GetConnectingClient() == 2));
+        System.Threading.Thread.Sleep(100);
         Game.Do("wait 0.5");
         Assert.Equal(2, Lobby.players["teama"].Count + Lobby.players["teamb"].Count);
         Assert.Equal(2, Game.Find("Network Controller").transform.childCount);
+        c.Send("INIT carol");
+        Assert.True(Game.Until(() => Lobby.players["teama"].Count == 2));
+        new StageClient().Dispose();
+        using var d = Join("dave", 3);
+        Assert.True(Game.Find("Network Controller").transform.GetChild(3).GetComponent<Tank>().socket.Connected);
 
         Game.Do("click Map 2");
         Assert.Equal(Color.gray, Game.Colour("Map 2"));
@@ -139,6 +147,19 @@ public class BattleTests
         typeof(Tank).GetField("targetTime", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(TankOf(1), DateTime.Now.AddSeconds(-1));
         Assert.True(Game.Until(() => Game.Active("Popup")));
         Assert.Equal("Team A 승리\n\n(dave의 응답이 시간을 초과하였습니다.)", Game.Text("Result"));
+
+        var third = StartBattle("erin", "finn");
+        using var e = third[0];
+        using var f = third[1];
+        e.Read();
+        e.Send("S");
+        Assert.True(Game.Until(() => GameManager.manager.IsTurnPassed()));
+        // Erin's deadline passes while her turn is still passing on.
+        typeof(Tank).GetField("timeCounting", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(TankOf(0), true);
+        typeof(Tank).GetField("targetTime", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(TankOf(0), DateTime.Now.AddSeconds(-1));
+        Assert.True(Game.Until(() => Game.Active("Popup")));
+        Assert.Equal("Team B 승리\n\n(erin의 응답이 시간을 초과하였습니다.)", Game.Text("Result"));
+        Assert.False(f.HasData);
     }
 
     [Fact]

@@ -39,6 +39,7 @@ public class MapTests
     {
         var mc = Map(1, 0);
         Assert.Equal(new[] { 7, 1 }, mc.ConvertPositionToArrayIndex(new[] { 1, 0 }));
+        Assert.Equal(new[] { 1, 0 }, mc.ConvertArrayIndexToPosition(new[] { 7, 1 }));
         Assert.Equal("X2", mc.GetThing(7, 7));
         Assert.Equal("R", mc.GetThing(0, 7));
         Assert.Equal(new[] { 2, 2 }, mc.GetFrontPosition(2, 3, 180));

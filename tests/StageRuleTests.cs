@@ -73,6 +73,8 @@ public class StageRuleTests
         Answer(client, "D A");
         Assert.Equal(new[] { 1, 0 }, Player.GetPosition());
         Assert.Equal(180, Player.heading);
+        Answer(client, "L L");
+        Assert.Equal(270, Player.heading);
     }
 
     [Fact]
@@ -129,6 +131,11 @@ public class StageRuleTests
         Assert.True(ReachedEnd(1, 50, false));
         Assert.False(ReachedEnd(5, 99, false));
         Assert.True(ReachedEnd(5, 100, false));
+
+        Assert.True(ReachedEnd(1, 10));
+        Controller.turretA = 0;
+        Assert.True(ReachedEnd(1, 10));
+        Assert.Equal(0, GameManager.manager.GetCurrentStars());
     }
 
     [Fact]
@@ -179,6 +186,15 @@ public class StageRuleTests
         typeof(Tank).GetField("targetTime", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(Player, DateTime.Now.AddSeconds(-1));
         Assert.True(Game.Until(() => Game.Active("Popup")));
         Assert.Equal("Time Over", Player.GetCommand());
+        Assert.True(Game.Active("Failed Image"));
+
+        Game.Do("click Retry", "wait 0.1", "click Speed 5");
+        using var dying = new StageClient();
+        dying.Read();
+        Player.health = 1;
+        dying.Send("S");
+        Assert.True(Game.Until(() => Game.Active("Popup")));
+        Assert.False(dying.HasData);
         Assert.True(Game.Active("Failed Image"));
     }
 
