@@ -190,6 +190,7 @@ public class ArcDisplayCalculator : MonoBehaviour
             isUpdatingPosition = true;
 
             projectileHasHit = false;
+            projectileHitGameObject = null;
 
             flightTime = 0;
             projectileHitPosition = Vector3.zero;
@@ -220,6 +221,11 @@ public class ArcDisplayCalculator : MonoBehaviour
             // from the chord's triangle.
             currentDifference = currentUpperLength * Mathf.Cos(currentSecondAngle * 0.017453292f);
             currentHeight = ((currentUpperLength / (2 * distanceBarrelToSpwan)) * Mathf.Sqrt(4 * Mathf.Pow(distanceBarrelToSpwan, 2) - Mathf.Pow(currentUpperLength, 2)));
+            // A pitch of 90 or less points the barrel down, which lowers the spawn point.
+            if(Mathf.Abs(transformBarrelHolder.localEulerAngles.x) <= 90)
+            {
+                currentHeight = -currentHeight;
+            }
 
 
             for (int t = 0; t < nrOfTestSteps; t++)

@@ -179,6 +179,7 @@ public class GrenadeTurretController : MonoBehaviour
         else
         {
             Debug.LogError("GrenadeTurretController: No transform for the barrel was set.");
+            return;
         }
 
         // setup all the boundary values for the tower holderand barrel
@@ -200,7 +201,7 @@ public class GrenadeTurretController : MonoBehaviour
 
         // setup the calculator for the arc + the optional debug arc display and hit display functionality
         // instantiates it as a child of the grenade turret
-        if(transformGrenadeSpawn != null && arcDisplayCalculatorPrefab.GetComponent<ArcDisplayCalculator>() != null)
+        if(transformGrenadeSpawn != null && arcDisplayCalculatorPrefab != null && arcDisplayCalculatorPrefab.GetComponent<ArcDisplayCalculator>() != null)
         {
             GameObject _arcCalc = GameObject.Instantiate(arcDisplayCalculatorPrefab, transformGrenadeSpawn.position, Quaternion.identity);
             _arcCalc.transform.parent = transformTurretTower;
@@ -210,6 +211,11 @@ public class GrenadeTurretController : MonoBehaviour
             arcDisplayCalculator.fnc_setupArcDisplayCalculator(grenadeImpulse, grenadeMass, transformGrenadeSpawn, transformTurretTower, transformBarrelHolder, useArcDisplayDebugObjects);
             arcDisplayCalculator.fnc_setDisplayStatus(arcDisplayDebugObjects);
             arcDisplayCalculator.OnUpdatedHitPosition.AddListener(evt_updateCrosshairPosition);
+        }
+        else
+        {
+            Debug.LogError("GrenadeTurretController: No grenade spawn or arc calculator prefab was set.");
+            return;
         }
 
         // setup crosshair
@@ -254,6 +260,12 @@ public class GrenadeTurretController : MonoBehaviour
             {
                 if (remainingGrenades > 0)
                 {
+                    // a press during the time delay fires nothing, so it keeps its grenade
+                    if (Time.time <= timeOfNextAllowedShot)
+                    {
+                        return;
+                    }
+
                     remainingGrenades--;
 
                     // make sure that it can't go into the negative if using new inputs instead of the old
@@ -395,8 +407,10 @@ public class GrenadeTurretController : MonoBehaviour
             }
             else if (inRotationAmount < 0)
             {
-                // prevent rotating past the allowed bottom barrel rotation boundary
-                if (transformBarrelHolder.localEulerAngles.x >= bottomBarrelRotationBoundary && transformBarrelHolder.localEulerAngles.x <= 180)
+                // prevent rotating past the allowed bottom barrel rotation boundary; a boundary above
+                // 180 is a minimum upward pitch, so everything from it round through 0 to 180 is past it
+                float _pitch = transformBarrelHolder.localEulerAngles.x;
+                if (bottomBarrelRotationBoundary > 180 ? (_pitch >= bottomBarrelRotationBoundary || _pitch <= 180) : (_pitch >= bottomBarrelRotationBoundary && _pitch <= 180))
                 {
                     return;
                 }
@@ -567,10 +581,10 @@ public class GrenadeTurretController : MonoBehaviour
         // lerp over to the recentered view
         while (rotationTime < 1)
         {          
-            // The loop leaves once rotationTime reaches 1, before a final Slerp at 1, so the end
-            // rotation can stop just short of the target.
-            inTransformToRotate.localRotation = Quaternion.Slerp(beginRotation, inRotationTo, rotationTime);
+            // The step is added before the Slerp, which clamps at 1, so the last pass lands
+            // exactly on the target.
             rotationTime += Time.deltaTime * rotationSpeedMultiplicator;
+            inTransformToRotate.localRotation = Quaternion.Slerp(beginRotation, inRotationTo, rotationTime);
 
             // save the barrel update the arc rotation
             if (!isTower)

@@ -86,9 +86,9 @@ public class TankMover : MonoBehaviour
     {
         if (inInputValue != 0)
         {
-            // Uses Update's deltaTime, yet the delta is applied per FixedUpdate, so turn rate
-            // depends on both rates.
-            rotationAngles = new Vector3(0f, inInputValue * rotationSpeed * Time.deltaTime, 0f);
+            // The delta is applied per FixedUpdate, so it is scaled by the fixed step, not by
+            // Update's deltaTime.
+            rotationAngles = new Vector3(0f, inInputValue * rotationSpeed * Time.fixedDeltaTime, 0f);
             rotationSpeedInput = Quaternion.Euler(rotationAngles);
         }
         else

@@ -45,9 +45,8 @@ public class TargetUIUpdate : MonoBehaviour
 
     private void fnc_displayHealth()
     {
-        if(txtCurrentHealth != null)
+        if(txtCurrentHealth != null && targetDamage != null)
         {
-            // Needs targetDamage to be set; only the text field is checked here.
             txtCurrentHealth.text = gameObject.name + " has " + targetDamage.currentHealth.ToString() + " health points left.";
         }
     }

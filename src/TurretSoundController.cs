@@ -19,6 +19,9 @@ public class TurretSoundController : MonoBehaviour
 
     private void Awake()
     {
+        // Fetched first, so the clips that are set still play when another one is missing.
+        audioSource = this.gameObject.GetComponent<AudioSource>();
+
         if(sndFireGrenade == null)
         {
             Debug.LogError("TurretSoundController: No sound for the firing of a grenade was set.");
@@ -37,7 +40,6 @@ public class TurretSoundController : MonoBehaviour
             return;
         }
 
-        audioSource = this.gameObject.GetComponent<AudioSource>();
         if(audioSource == null)
         {
             Debug.LogError("TurretSoundController: No AudioSource was found on the gameObject.");

@@ -20,7 +20,7 @@ public class TurretUIDetails : MonoBehaviour
     private Text txtCurrentFlightTime;
     private void Awake()
     {
-        // Only logs; Start will still dereference the missing reference.
+        // Only logs; Start then stops without a turret to show.
         if (grenadeTurretController == null)
         {
             Debug.LogError("TurretUIDetails: No grenadeTurretController was set.");
@@ -46,6 +46,11 @@ public class TurretUIDetails : MonoBehaviour
 
     private IEnumerator Start()
     {
+        if (grenadeTurretController == null)
+        {
+            yield break;
+        }
+
         // Polls every 0.1 s until the turret is set up, because its events and
         // arcDisplayCalculator are used below.
         while (!grenadeTurretController.isReady)

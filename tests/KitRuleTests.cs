@@ -143,6 +143,11 @@ public class KitRuleTests
         Game.Do("axis Vertical 0", "axis Horizontal 1", "wait 1", "axis Horizontal 0");
         Assert.InRange(tank.transform.eulerAngles.y, 9f, 11f);
         Assert.Equal(0f, tank.transform.position.y);
+        // At double speed each frame runs two physics steps: one game second still turns 10 degrees.
+        Time.timeScale = 2;
+        Game.Do("axis Horizontal 1", "wait 0.5", "axis Horizontal 0");
+        Time.timeScale = 1;
+        Assert.InRange(tank.transform.eulerAngles.y, 19f, 22f);
 
         var tower = Game.Find("Tower").transform;
         Game.Do("axis Mouse X 1", "wait 1", "axis Mouse X 0");

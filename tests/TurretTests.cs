@@ -52,8 +52,9 @@ public class TurretTests
         Assert.True(Game.Active("Grenade Turret_grenade_0"));
         Game.Do("key Fire1");
         Assert.False(Game.Active("Grenade Turret_grenade_1"));
+        Assert.Equal(3, Turret.remainingGrenades);
 
-        Game.Do("wait 1", "key Fire1", "wait 1", "key Fire1");
+        Game.Do("wait 1", "key Fire1", "wait 1", "key Fire1", "wait 1", "key Fire1");
         Assert.Equal("Current Ammo: Empty", Game.Text("Ammo Text"));
         Assert.Contains("[AUDIO] Grenade Turret plays empty turret", Logged("wait 1", "key Fire1"));
         Assert.Contains("[AUDIO] Grenade Turret plays reloaded turret", Logged("key R"));
@@ -96,6 +97,21 @@ public class TurretTests
         Assert.Equal("Distance To Hit: None - No valid target at the impact point.", Game.Text("Distance Text"));
         Assert.Equal("Flight Time: Can't be calculated no valid target at the impact point.", Game.Text("Flight Time Text"));
         Assert.False(Game.Active("Crosshair"));
+    }
+
+    [Fact]
+    public void ArcStartsAtTheGrenadeSpawnWithTheBarrelDownOrUp()
+    {
+        Host.Start("TurretScene");
+        Turret.barrelHolderRotationBoundaries = new Vector2(-20, 60);
+        Game.Do("axis Vertical -1", "wait 0.5", "axis Vertical 0");
+        Assert.InRange(Barrel.localEulerAngles.x, 5f, 15f);
+        var start = Game.Find("DebugDisplay_0").transform;
+        var spawn = Game.Find("Grenade Spawn").transform;
+        Assert.InRange(Vector3.Distance(start.position, spawn.position), 0f, 0.01f);
+        Game.Do("axis Vertical 1", "wait 1.5", "axis Vertical 0");
+        Assert.InRange(Barrel.localEulerAngles.x, 330f, 350f);
+        Assert.InRange(Vector3.Distance(start.position, spawn.position), 0f, 0.01f);
     }
 
     [Fact]

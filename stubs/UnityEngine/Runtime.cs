@@ -11,6 +11,8 @@ namespace UnityEngine
     {
         public static float timeScale = 1f;
         public static float deltaTime { get; internal set; } = 0.02f;
+        /// <summary>The frame loop runs FixedUpdate every 0.02 s of scaled time.</summary>
+        public static float fixedDeltaTime => 0.02f;
         public static float time { get; internal set; }
         public static float unscaledTime { get; internal set; }
         internal static void Reset() { timeScale = 1; time = unscaledTime = 0; deltaTime = 0.02f; }
