@@ -48,8 +48,8 @@ public class ScoreRegister : MonoBehaviour
     using UnityWebRequest www = UnityWebRequest.PostWwwForm(url, jsonStr);
 
     byte[] postBytes = new System.Text.UTF8Encoding().GetBytes(jsonStr);
-		www.uploadHandler = (UploadHandler) new UploadHandlerRaw(postBytes);
-		www.downloadHandler = (DownloadHandler) new DownloadHandlerBuffer();
+    www.uploadHandler = new UploadHandlerRaw(postBytes);
+    www.downloadHandler = new DownloadHandlerBuffer();
     www.SetRequestHeader("Content-Type", "application/json");
 
     yield return www.SendWebRequest();
