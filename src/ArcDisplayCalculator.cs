@@ -204,8 +204,7 @@ public class ArcDisplayCalculator : MonoBehaviour
                 }
             }
 
-            //0.017453292f = PI / 180 -> angle in degree in radiant
-            currentUpperLength = 2 * distanceBarrelToSpwan * Mathf.Sin((Mathf.Abs(transformBarrelHolder.localEulerAngles.x)) * 0.017453292f * 0.5f);
+            currentUpperLength = 2 * distanceBarrelToSpwan * Mathf.Sin((Mathf.Abs(transformBarrelHolder.localEulerAngles.x)) * Mathf.Deg2Rad * 0.5f);
             // Euler angles are read as 0..360, so a value above 90 is taken as a negative pitch
             // wrapped around, for example 350 counts as 10 the other way.
             if(Mathf.Abs(transformBarrelHolder.localEulerAngles.x) > 90)
@@ -219,7 +218,7 @@ public class ArcDisplayCalculator : MonoBehaviour
             
             // Horizontal and vertical offsets of the spawn point from its 0 degree position, taken
             // from the chord's triangle.
-            currentDifference = currentUpperLength * Mathf.Cos(currentSecondAngle * 0.017453292f);
+            currentDifference = currentUpperLength * Mathf.Cos(currentSecondAngle * Mathf.Deg2Rad);
             currentHeight = ((currentUpperLength / (2 * distanceBarrelToSpwan)) * Mathf.Sqrt(4 * Mathf.Pow(distanceBarrelToSpwan, 2) - Mathf.Pow(currentUpperLength, 2)));
             // A pitch of 90 or less points the barrel down, which lowers the spawn point.
             if(Mathf.Abs(transformBarrelHolder.localEulerAngles.x) <= 90)
