@@ -48,7 +48,7 @@ public class PlayStageController : MonoBehaviour
     // star prefab for result
     public GameObject starPrefab;
 
-    readonly Color PRESSED_BUTTON_COLOR = new Color(0.47058824f, 0.5882353f, 0.9411765f);
+    readonly Color PRESSED_BUTTON_COLOR = new Color(120f / 255f, 150f / 255f, 240f / 255f);
 
     private GameObject networkController;
 
