@@ -566,86 +566,85 @@ public class GameController : MonoBehaviour {
         ChangeTankMaterial(clone, playerNo);
 
         int[] mapSize = mapController.GetMapSize();
-        // The x coordinate is held in ypos. Transform x and z match the map coordinates passed to
-        // SetMap elsewhere.
-        int ypos = 0, zpos = 1;
-        clone.transform.position = new Vector3(ypos, 0, zpos);        
+        // Transform x and z match the map coordinates passed to SetMap elsewhere.
+        int xpos = 0, zpos = 1;
+        clone.transform.position = new Vector3(xpos, 0, zpos);        
 
         temporalObjects.Add(clone);
 
         if (GameManager.manager.GetCurrentStage() == 2) {
             // B1 tank
-            ypos = 6;
+            xpos = 6;
             zpos = 5;
 
             clone = Instantiate(demoTankPrefab, networkController.transform);
             ChangeTankMaterial(clone, 1);
 
-            clone.transform.position = new Vector3(ypos, 0, zpos);
+            clone.transform.position = new Vector3(xpos, 0, zpos);
             clone.transform.rotation = Quaternion.Euler(0, 180f, 0);
 
             // for temporal
             temporalObjects.Add(clone);
         } else if (GameManager.manager.GetCurrentStage() == 3) {
             // B1 tank
-            ypos = 8;
+            xpos = 8;
             zpos = 4;
 
             clone = Instantiate(demoTankPrefab, networkController.transform);
             ChangeTankMaterial(clone, 1);
 
-            clone.transform.position = new Vector3(ypos, 0, zpos);
+            clone.transform.position = new Vector3(xpos, 0, zpos);
             clone.transform.rotation = Quaternion.Euler(0, 180f, 0);
 
             // for temporal
             temporalObjects.Add(clone);
         } else if (GameManager.manager.GetCurrentStage() == 4) {
             // B1 tank
-            ypos = 8;
+            xpos = 8;
             zpos = 1;
             clone = Instantiate(demoTankPrefab, networkController.transform);
             ChangeTankMaterial(clone, 1);
-            clone.transform.position = new Vector3(ypos, 0, zpos);
+            clone.transform.position = new Vector3(xpos, 0, zpos);
             clone.transform.rotation = Quaternion.Euler(0, 270f, 0);
             // for temporal
             temporalObjects.Add(clone);
 
             // B2 tank
-            ypos = 9;
+            xpos = 9;
             zpos = 5;
             clone = Instantiate(demoTankPrefab, networkController.transform);
             ChangeTankMaterial(clone, 3);
-            clone.transform.position = new Vector3(ypos, 0, zpos);
+            clone.transform.position = new Vector3(xpos, 0, zpos);
             clone.transform.rotation = Quaternion.Euler(0, 270f, 0);
             // for temporal
             temporalObjects.Add(clone);
         } else if (GameManager.manager.GetCurrentStage() == 5) {
             // B1 tank
-            ypos = 19;
+            xpos = 19;
             zpos = 18;
             clone = Instantiate(demoTankPrefab, networkController.transform);
             ChangeTankMaterial(clone, 1);
-            clone.transform.position = new Vector3(ypos, 0, zpos);
+            clone.transform.position = new Vector3(xpos, 0, zpos);
             clone.transform.rotation = Quaternion.Euler(0, 270f, 0);
             // for temporal
             temporalObjects.Add(clone);
 
             // B2 tank
-            ypos = 19;
+            xpos = 19;
             zpos = 16;
             clone = Instantiate(demoTankPrefab, networkController.transform);
             ChangeTankMaterial(clone, 3);
-            clone.transform.position = new Vector3(ypos, 0, zpos);
+            clone.transform.position = new Vector3(xpos, 0, zpos);
             clone.transform.rotation = Quaternion.Euler(0, 270f, 0);
             // for temporal
             temporalObjects.Add(clone);
 
             // B5 tank
-            ypos = 19;
+            xpos = 19;
             zpos = 14;
             clone = Instantiate(demoTankPrefab, networkController.transform);
             ChangeTankMaterial(clone, 5);
-            clone.transform.position = new Vector3(ypos, 0, zpos);
+            clone.transform.position = new Vector3(xpos, 0, zpos);
             clone.transform.rotation = Quaternion.Euler(0, 270f, 0);
             // for temporal
             temporalObjects.Add(clone);
@@ -724,9 +723,9 @@ public class GameController : MonoBehaviour {
             jeep.SetActive(true);
             
             // The player always starts at (0, 1) and is registered on the map as "A1".
-            int ypos = 0, zpos = 1;
+            int xpos = 0, zpos = 1;
             string addedPosition = "A1";
-            jeep.transform.position = new Vector3(ypos, 0, zpos);
+            jeep.transform.position = new Vector3(xpos, 0, zpos);
 
             if (gameManager.GetCurrentStage() == 2) {
                 jeep.GetComponent<Tank>().InitPlayerStat(100, 90, 1, 1);
@@ -735,8 +734,8 @@ public class GameController : MonoBehaviour {
             }
 
             // update mapcontroller
-            jeep.GetComponent<Tank>().InitPlayerPosition(new int[] { ypos, zpos });
-            mapController.SetMap(ypos, zpos, addedPosition);
+            jeep.GetComponent<Tank>().InitPlayerPosition(new int[] { xpos, zpos });
+            mapController.SetMap(xpos, zpos, addedPosition);
 
             players.Add(jeep);
         } else {
@@ -749,34 +748,34 @@ public class GameController : MonoBehaviour {
 
             int[] mapSize = mapController.GetComponent<MapController>().GetMapSize();
 
-            int ypos = 0, zpos = 1;
+            int xpos = 0, zpos = 1;
             string addedPosition = "A1";
 
             // Even player numbers are A tanks on the left edge at z = 1, 3 or 5. Odd numbers are B
             // tanks on the right edge, placed relative to the map size. For example, on a 10 by 10
             // map B1 starts at (9, 8).
             if (playerNo == 0) {
-                ypos = 0;
+                xpos = 0;
                 zpos = 1;
                 addedPosition = "A1";
             } else if (playerNo == 2) {
-                ypos = 0;
+                xpos = 0;
                 zpos = 3;
                 addedPosition = "A2";
             } else if (playerNo == 4) {
-                ypos = 0;
+                xpos = 0;
                 zpos = 5;
                 addedPosition = "A3";
             } else if (playerNo == 1) {
-                ypos = mapSize[1] - 1;
+                xpos = mapSize[1] - 1;
                 zpos = mapSize[0] - 2;
                 addedPosition = "B1";
             } else if (playerNo == 3) {
-                ypos = mapSize[1] - 1;
+                xpos = mapSize[1] - 1;
                 zpos = mapSize[0] - 6;
                 addedPosition = "B2";
             } else if (playerNo == 5) {
-                ypos = mapSize[1] - 1;
+                xpos = mapSize[1] - 1;
                 zpos = mapSize[0] - 6;
                 addedPosition = "B3";
             }
@@ -785,7 +784,7 @@ public class GameController : MonoBehaviour {
             // reuse this tank.
             clone.name = "player0";
             
-            clone.transform.position = new Vector3(ypos, 0, zpos);
+            clone.transform.position = new Vector3(xpos, 0, zpos);
             clone.GetComponent<Tank>().InitPlayer(playerNo, addedPosition.Substring(0, 1), addedPosition);
 
             if (gameManager.GetCurrentStage() == 2) {             
@@ -794,8 +793,8 @@ public class GameController : MonoBehaviour {
                 clone.GetComponent<Tank>().InitPlayerStat(100, 90, 1, 0);
             }
             // update mapcontroller
-            clone.GetComponent<Tank>().InitPlayerPosition(new int[] { ypos, zpos });
-            mapController.SetMap(ypos, zpos, addedPosition);            
+            clone.GetComponent<Tank>().InitPlayerPosition(new int[] { xpos, zpos });
+            mapController.SetMap(xpos, zpos, addedPosition);            
 
             players.Add(clone);
             // The socket is assigned before ReceiveFromClient is called, so the tank receives from
@@ -809,58 +808,58 @@ public class GameController : MonoBehaviour {
 
         if (GameManager.manager.GetCurrentStage() == 2) {
             // B1 tank
-            int ypos = 6;
+            int xpos = 6;
             int zpos = 5;
             string addedPosition = "B1";
 
             GameObject clone = Instantiate(tankPrefab, networkController.transform);
             ChangeTankMaterial(clone, 1);
 
-            clone.transform.position = new Vector3(ypos, 0, zpos);
+            clone.transform.position = new Vector3(xpos, 0, zpos);
             clone.GetComponent<Tank>().InitPlayer(1, addedPosition.Substring(0, 1), addedPosition);
             clone.GetComponent<Tank>().InitPlayerStat(10, 180, 0, 0);
 
             // update mapcontroller
-            clone.GetComponent<Tank>().InitPlayerPosition(new int[] { ypos, zpos });
-            mapController.SetMap(ypos, zpos, addedPosition);
+            clone.GetComponent<Tank>().InitPlayerPosition(new int[] { xpos, zpos });
+            mapController.SetMap(xpos, zpos, addedPosition);
 
             // add tank prefab
             players.Add(clone);
         } else if (GameManager.manager.GetCurrentStage() == 3) {
             // B1 tank
-            int ypos = 8;
+            int xpos = 8;
             int zpos = 4;
             string addedPosition = "B1";
 
             GameObject clone = Instantiate(tankPrefab, networkController.transform);
             ChangeTankMaterial(clone, 1);
 
-            clone.transform.position = new Vector3(ypos, 0, zpos);
+            clone.transform.position = new Vector3(xpos, 0, zpos);
             clone.GetComponent<Tank>().InitPlayer(1, addedPosition.Substring(0, 1), addedPosition);
             clone.GetComponent<Tank>().InitPlayerStat(10, 180, 0, 0);
 
             // update mapcontroller
-            clone.GetComponent<Tank>().InitPlayerPosition(new int[] { ypos, zpos });
-            mapController.SetMap(ypos, zpos, addedPosition);
+            clone.GetComponent<Tank>().InitPlayerPosition(new int[] { xpos, zpos });
+            mapController.SetMap(xpos, zpos, addedPosition);
 
             // add tank prefab
             players.Add(clone);
         } else if (GameManager.manager.GetCurrentStage() == 4) {
             // B1 tank
-            int ypos = 8;
+            int xpos = 8;
             int zpos = 1;
             string addedPosition = "B1";
 
             GameObject clone = Instantiate(tankPrefab, networkController.transform);
             ChangeTankMaterial(clone, 1);
 
-            clone.transform.position = new Vector3(ypos, 0, zpos);
+            clone.transform.position = new Vector3(xpos, 0, zpos);
             clone.GetComponent<Tank>().InitPlayer(1, addedPosition.Substring(0, 1), addedPosition);
             clone.GetComponent<Tank>().InitPlayerStat(10, 270, 0, 0);
 
             // update mapcontroller
-            clone.GetComponent<Tank>().InitPlayerPosition(new int[] { ypos, zpos });
-            mapController.SetMap(ypos, zpos, addedPosition);
+            clone.GetComponent<Tank>().InitPlayerPosition(new int[] { xpos, zpos });
+            mapController.SetMap(xpos, zpos, addedPosition);
 
             // add tank prefab
             players.Add(clone);
@@ -868,40 +867,40 @@ public class GameController : MonoBehaviour {
             players.Add(null);
 
             // B2 tank
-            ypos = 9;
+            xpos = 9;
             zpos = 5;
             addedPosition = "B2";
 
             clone = Instantiate(tankPrefab, networkController.transform);
             ChangeTankMaterial(clone, 3);
 
-            clone.transform.position = new Vector3(ypos, 0, zpos);
+            clone.transform.position = new Vector3(xpos, 0, zpos);
             clone.GetComponent<Tank>().InitPlayer(1, addedPosition.Substring(0, 1), addedPosition);
             clone.GetComponent<Tank>().InitPlayerStat(10, 270, 0, 0);
 
             // update mapcontroller
-            clone.GetComponent<Tank>().InitPlayerPosition(new int[] { ypos, zpos });
-            mapController.SetMap(ypos, zpos, addedPosition);
+            clone.GetComponent<Tank>().InitPlayerPosition(new int[] { xpos, zpos });
+            mapController.SetMap(xpos, zpos, addedPosition);
 
             // add tank prefab
             players.Add(clone);
 
         } else if (GameManager.manager.GetCurrentStage() == 5) {
             // B1 tank
-            int ypos = 19;
+            int xpos = 19;
             int zpos = 18;
             string addedPosition = "B1";
 
             GameObject clone = Instantiate(tankPrefab, networkController.transform);
             ChangeTankMaterial(clone, 1);
 
-            clone.transform.position = new Vector3(ypos, 0, zpos);
+            clone.transform.position = new Vector3(xpos, 0, zpos);
             clone.GetComponent<Tank>().InitPlayer(1, addedPosition.Substring(0, 1), addedPosition);
             clone.GetComponent<Tank>().InitPlayerStat(10, 270, 0, 0);
 
             // update mapcontroller
-            clone.GetComponent<Tank>().InitPlayerPosition(new int[] { ypos, zpos });
-            mapController.SetMap(ypos, zpos, addedPosition);
+            clone.GetComponent<Tank>().InitPlayerPosition(new int[] { xpos, zpos });
+            mapController.SetMap(xpos, zpos, addedPosition);
 
             // add tank prefab
             players.Add(clone);
@@ -909,40 +908,40 @@ public class GameController : MonoBehaviour {
             players.Add(null);
 
             // B2 tank
-            ypos = 19;
+            xpos = 19;
             zpos = 16;
             addedPosition = "B2";
 
             clone = Instantiate(tankPrefab, networkController.transform);
             ChangeTankMaterial(clone, 3);
 
-            clone.transform.position = new Vector3(ypos, 0, zpos);
+            clone.transform.position = new Vector3(xpos, 0, zpos);
             clone.GetComponent<Tank>().InitPlayer(1, addedPosition.Substring(0, 1), addedPosition);
             clone.GetComponent<Tank>().InitPlayerStat(10, 270, 0, 0);
 
             // update mapcontroller
-            clone.GetComponent<Tank>().InitPlayerPosition(new int[] { ypos, zpos });
-            mapController.SetMap(ypos, zpos, addedPosition);
+            clone.GetComponent<Tank>().InitPlayerPosition(new int[] { xpos, zpos });
+            mapController.SetMap(xpos, zpos, addedPosition);
 
             // add tank prefab
             players.Add(clone);
             players.Add(null);
 
             // B3 tank
-            ypos = 19;
+            xpos = 19;
             zpos = 14;
             addedPosition = "B3";
 
             clone = Instantiate(tankPrefab, networkController.transform);
             ChangeTankMaterial(clone, 5);
 
-            clone.transform.position = new Vector3(ypos, 0, zpos);
+            clone.transform.position = new Vector3(xpos, 0, zpos);
             clone.GetComponent<Tank>().InitPlayer(1, addedPosition.Substring(0, 1), addedPosition);
             clone.GetComponent<Tank>().InitPlayerStat(10, 270, 0, 0);
 
             // update mapcontroller
-            clone.GetComponent<Tank>().InitPlayerPosition(new int[] { ypos, zpos });
-            mapController.SetMap(ypos, zpos, addedPosition);
+            clone.GetComponent<Tank>().InitPlayerPosition(new int[] { xpos, zpos });
+            mapController.SetMap(xpos, zpos, addedPosition);
 
             // add tank prefab
             players.Add(clone);
