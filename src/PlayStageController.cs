@@ -57,8 +57,8 @@ public class PlayStageController : MonoBehaviour
 
     void Awake() {
       // Restores the saved speed, which also sets Time.timeScale for this scene.
-      int count = GameManager.manager.GetCurrentSpeed();
-      SetSpeed(count);
+      int curSpeed = GameManager.manager.GetCurrentSpeed();
+      SetSpeed(curSpeed);
       isTestOnly = true;
       // Found by name, so an object with exactly this name must exist in the scene.
       networkController = GameObject.Find("Network Controller");
