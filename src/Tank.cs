@@ -709,25 +709,25 @@ public class Tank : MonoBehaviour {
     /// 0 to 4.
     /// </summary>
     public int FindAround(string targetCharacter) {
-        int num = 0;
+        int count = 0;
 
         // Check Left & Right
         if (this.mapController.GetComponent<MapController>().GetThing(this.currentPosition[0] + 1, this.currentPosition[1]).Equals(targetCharacter)) {
-            num++;
+            count++;
         }
         if (this.mapController.GetComponent<MapController>().GetThing(this.currentPosition[0] - 1, this.currentPosition[1]).Equals(targetCharacter)) {
-            num++;
+            count++;
         }
 
         // Check Up & Down
         if (this.mapController.GetComponent<MapController>().GetThing(this.currentPosition[0], this.currentPosition[1] + 1).Equals(targetCharacter)) {
-            num++;
+            count++;
         }
         if (this.mapController.GetComponent<MapController>().GetThing(this.currentPosition[0], this.currentPosition[1] - 1).Equals(targetCharacter)) {
-            num++;
+            count++;
         }
 
-        return num;
+        return count;
     }
 
     public void Accelerate() {
