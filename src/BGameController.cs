@@ -267,12 +267,12 @@ public class BGameController : MonoBehaviour
     {
         for (int i = 0; i < tankObject.transform.childCount; i++)
         {
-            Transform tmp = tankObject.transform.GetChild(i);
-            if (tmp.name.Equals("tank_tower"))
+            Transform child = tankObject.transform.GetChild(i);
+            if (child.name.Equals("tank_tower"))
             {
                 // materialNo is the player number, so tankMaterials needs at least as many entries
                 // as there are players.
-                tmp.GetComponent<MeshRenderer>().material = tankMaterials[materialNo];
+                child.GetComponent<MeshRenderer>().material = tankMaterials[materialNo];
                 break;
             }
         }
