@@ -314,11 +314,9 @@ public class Tank : MonoBehaviour {
                     // number as "A<n>", and enemies become "E<n>".
                     mapData += "A";
                 } else if (item.Substring(0, 1).Equals(this.side)) {
-                    string strTemp = "A" + item.Substring(1);
-                    mapData += strTemp;
+                    mapData += "A" + item.Substring(1);
                 } else if (item.Substring(0, 1).Equals(this.enemy)) {
-                    string strTemp = "E" + item.Substring(1);
-                    mapData += strTemp;
+                    mapData += "E" + item.Substring(1);
                 } else if (item.Equals("X1")) {
                     if (this.side.Equals("A")) {
                         mapData += "H";
@@ -526,11 +524,9 @@ public class Tank : MonoBehaviour {
                 if (item.Equals(this.uniqueName)) {
                     mapData += "A";
                 } else if (item.Substring(0, 1).Equals(this.side)) {
-                    string strTemp = "A" + item.Substring(1);
-                    mapData += strTemp;
+                    mapData += "A" + item.Substring(1);
                 } else if (item.Substring(0, 1).Equals(this.enemy)) {
-                    string strTemp = "E" + item.Substring(1);
-                    mapData += strTemp;
+                    mapData += "E" + item.Substring(1);
                 } else if (item.Equals("X1")) {
                     if (this.side.Equals("A")) {
                         mapData += "H";
@@ -862,7 +858,7 @@ public class Tank : MonoBehaviour {
                 blast.transform.position = this.endPosition;
                 blast.SetActive(true);
             }
-        } else if (tempSide.Equals(("T")) || tempSide.Equals("X")) {
+        } else if (tempSide.Equals("T") || tempSide.Equals("X")) {
             if (usingMissile.Equals("M")) {
                 if (gameManager.GetMode() == MODE.BATTLE) {
                     this.bGameController.GetComponent<BGameController>().HitPlayer(targetObject);
@@ -967,7 +963,7 @@ public class Tank : MonoBehaviour {
     }
     public void SendEndSignal() {
         // A header of all zeros, with no map following, tells the client the game is over.
-        SendToClient(string.Format("0 0 0 0 0"));
+        SendToClient("0 0 0 0 0");
     }
     public void SendToClient(string sendData) {
         AsyncObject writeObj = new AsyncObject(1024);
