@@ -225,6 +225,6 @@ public class PlayBattleController : MonoBehaviour
         else if (index == 2) { Time.timeScale = 2f; }
         else if (index == 3) { Time.timeScale = 3f; }
         else if (index == 4) { Time.timeScale = 5f; }
-        else if (index == 5) { Time.timeScale = 10f; };
+        else if (index == 5) { Time.timeScale = 10f; }
     }
 }

@@ -144,8 +144,8 @@ public class PlayStageController : MonoBehaviour
             starIcons[i].GetComponent<Image>().color = Color.gray;
           }
         }
-        resultImages[0].SetActive(stars == 0 ? true : false);
-        resultImages[1].SetActive(stars > 0 ? true : false);
+        resultImages[0].SetActive(stars == 0);
+        resultImages[1].SetActive(stars > 0);
         overlay.SetActive(true);
         popup.SetActive(true);
         evalPopup.SetActive(false);
