@@ -27,7 +27,6 @@ public class ParticleSystemDestroyAfterFinished : MonoBehaviour
         int _numberOfParticleSystemsCurrentlyAlive = 0;
 
         // check if the grabbed particle systems are still 'alive'
-        _i = 0;
         // Destruction happens on the first frame where none of the child systems is alive. With no
         // ParticleSystem children, that is the very first Update.
         for (; _i < allParticleSystems.Length; _i++)
