@@ -6,9 +6,6 @@ using Newtonsoft.Json;
 
 public class BattleController : MonoBehaviour
 {
-    /// <summary>
-    /// Initialize runs after these setters and sets the state again, to NONE.
-    /// </summary>
     private readonly string UNIQUE_NAME = "BATTLE";
 
     public GameObject networkController;
@@ -29,6 +26,9 @@ public class BattleController : MonoBehaviour
     private SceneController sceneScript;
 
 
+    /// <summary>
+    /// Initialize runs after these setters and sets the state again, to NONE.
+    /// </summary>
     void OnEnable()
     {
         Debug.Log($"[{UNIQUE_NAME}] Enabled.");
