@@ -148,7 +148,7 @@ public class NetworkController : MonoBehaviour
         obj.workingSocket = socket;// 연결된 클라이언트 소켓 정보를 할당
 
         //오버랩 I/O 모델이 구현된 함수:클라이언트에서 데이터를 받아옴. 
-        socket.BeginReceive(obj.buffer, 0, 1024, 0, new AsyncCallback(DataReceived), obj); // 비동기 방식으로 클라이언트의 데이터를 받음
+        socket.BeginReceive(obj.buffer, 0, obj.bufferSize, SocketFlags.None, new AsyncCallback(DataReceived), obj); // 비동기 방식으로 클라이언트의 데이터를 받음
     }//end ReceiveFromClient
 
     // ReceiveData 함수로 인해 클라이언트 연결 소켓으로 데이터를 수신하면, 데이터를 받아옴.

@@ -988,7 +988,7 @@ public class Tank : MonoBehaviour {
         this.timeCounting = true;
         // A single read takes at most 1024 bytes. A longer command, or one split across packets,
         // arrives as several separate reads.
-        this.socket.BeginReceive(obj.buffer, 0, 1024, 0, DataReceived, obj);
+        this.socket.BeginReceive(obj.buffer, 0, obj.bufferSize, SocketFlags.None, DataReceived, obj);
     }
     /// <summary>
     /// This runs on a socket callback thread, not on Unity's main thread. It only stores the text
